@@ -1,6 +1,13 @@
 using System.Windows.Forms;
 
 namespace GanttSample {
+    static class Program {
+        [System.STAThread]
+        static void Main() {
+            Application.Run(new Form1());
+        }
+    }
+
     /// <summary>
     /// Names of the custom task properties. The backup and restore code and the creation filter
     /// read and write task attributes by these names.

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Infragistics.Win;
+using Infragistics.Win.UltraWinEditors;
+using Infragistics.Win.UltraWinGanttView;
+using Infragistics.Win.UltraWinGanttView.UIElements;
+using Infragistics.Win.UltraWinGrid;
+using Infragistics.Win.UltraWinSchedule;
+using Xunit;
+using Resources = GanttSample.Properties.Resources;
+
+namespace GanttSample.Tests
+{
+    /// <summary>The jobs of the started program, through Form1 as it joins the Gantt view.</summary>
+    public class Form1Tests : IDisposable
+    {
+        private readonly Form1 _form = new Form1();
+        private readonly UltraGanttView _view;
+
+        public Form1Tests()
+        {
+            _form.Show();
+            Application.DoEvents();
+            _view = (UltraGanttView)Find("ultraGanttView");
+        }
+
+        public void Dispose()
+        {
+            _form.Dispose();
+        }
+
+        #region Helpers
+
+        private Control Find(string name)
+        {
+            return _form.Controls.Find(name, true)[0];
+        }
+
+        private void ClickBind(int parentTasks, int tasks)
+        {
+            ((UltraNumericEditor)Find("uneParentTasks")).Value = parentTasks;
+            ((UltraNumericEditor)Find("uneTasks")).Value = tasks;
+            ((Button)Find("btnBind")).PerformClick();
+        }
+
+        /// <summary>Raises a mouse event on the view as the user's mouse would.</summary>
+        private void Mouse(string handler, Point point)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(MouseEventArgs) }, null)
+                .Invoke(_view, new object[] { new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0) });
+        }
+
+        /// <summary>Drags the task's bar across the timeline by the given number of pixels.</summary>
+        private void DragBar(Task task, int pixels)
+        {
+            Rectangle bar = Elements(_view.UIElement).OfType<TaskBarUIElement>().Single(b => b.GetContext(typeof(Task)) == task).Rect;
+            Point start = new Point(bar.X + bar.Width / 2, bar.Y + bar.Height / 2);
+            Mouse("OnMouseDown", start);
+            Mouse("OnMouseMove", new Point(start.X + pixels / 2, start.Y));
+            Mouse("OnMouseMove", new Point(start.X + pixels, start.Y));
+            Mouse("OnMouseUp", new Point(start.X + pixels, start.Y));
+        }
+
+        private static IEnumerable<UIElement> Elements(UIElement element)
+        {
+            return new[] { element }.Concat(element.ChildElements.SelectMany(Elements));
+        }
+
+        private static IEnumerable<Task> AllTasks(IEnumerable<Task> tasks)
+        {
+            return tasks.SelectMany(t => new[] { t }.Concat(AllTasks(t.Tasks)));
+        }
+
+        private Task ScheduledChild()
+        {
+            ClickBind(1, 1);
+            Task child = _view.CalendarInfo.Tasks[0].Tasks[0];
+            Assert.NotNull(_view.UIElement); // the view makes its rows
+            child.SetCustomProperty(Identifier.COLNAME_TASKSTATE, TaskExecutionState.Scheduled);
+            return child;
+        }
+
+        #endregion Helpers
+
+        [Fact]
+        public void Start_ShowsTheEditorsAndTheGridCaptions()
+        {
+            Assert.Equal(50, ((UltraNumericEditor)Find("uneParentTasks")).Value);
+            Assert.Equal(10, ((UltraNumericEditor)Find("uneTasks")).Value);
+
+            UIElement regions = _view.UIElement.GetDescendant(typeof(RowColRegionIntersectionUIElement));
+            Assert.Equal(new[] { Resources.GanttView_ColName_Name, "TaskKey", Resources.GanttView_ColName_Resources, Resources.GanttView_ColName_Notes },
+                regions.Parent.ChildElements.OfType<TextUIElement>().Select(t => t.Text));
+        }
+    }
+}
