@@ -140,6 +140,7 @@ namespace GanttSample
          this.Controls.Add(this.ultraPanel1);
          this.Controls.Add(this.ultraGanttView);
          this.Name = "Form1";
+         this.Load += new System.EventHandler(this.GanttTableView_Load);
          this.ultraPanel1.ClientArea.ResumeLayout(false);
          this.ultraPanel1.ClientArea.PerformLayout();
          this.ultraPanel1.ResumeLayout(false);

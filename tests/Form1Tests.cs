@@ -97,5 +97,67 @@ namespace GanttSample.Tests
             Assert.Equal(new[] { Resources.GanttView_ColName_Name, "TaskKey", Resources.GanttView_ColName_Resources, Resources.GanttView_ColName_Notes },
                 regions.Parent.ChildElements.OfType<TextUIElement>().Select(t => t.Text));
         }
+
+        [Fact]
+        public void Bind_ShowsTheProjectsTasksSortedWithTheirRowsPropertiesAndLabelledBars()
+        {
+            ClickBind(3, 2);
+            UIElement root = _view.UIElement;
+
+            Assert.Same(_view.CalendarInfo.Projects[1], _view.Project);
+            Assert.Equal("ProjectKey", _view.Project.Key);
+            Assert.Equal(9, _form.GetItemCount());
+            TasksCollection parents = _view.CalendarInfo.Tasks;
+            Assert.Equal(parents.Select(t => t.Notes).OrderBy(n => n, StringComparer.Ordinal), parents.Select(t => t.Notes));
+            foreach (Task parent in parents)
+            {
+                Assert.Equal(parent.Tasks.Select(t => t.Notes).OrderBy(n => n, StringComparer.Ordinal), parent.Tasks.Select(t => t.Notes));
+                foreach (Task child in parent.Tasks)
+                {
+                    Assert.Equal("", child.GetCustomProperty(Identifier.COLNAME_TASKKEY));
+                    Assert.Equal(child.Name.Replace("Task", "User"), child.GetCustomProperty(Identifier.COLNAME_RESPONSIBLEUSER));
+                    Assert.Equal(child.Id, child.GetCustomProperty(Identifier.COLNAME_RESPONSIBLEUSERID));
+                    Assert.Equal(child.Id, child.GetCustomProperty(Identifier.COLNAME_TASKDEFID));
+                    Assert.Equal((int)TaskExecutionState.Proposed, child.GetCustomProperty(Identifier.COLNAME_TASKSTATE));
+                    Assert.Equal(parent.Id + "/" + child.Id, child.GetCustomProperty(Identifier.COLNAME_PATH));
+                    Assert.Equal(TimeSpan.Zero, child.StartDateTime.TimeOfDay);
+                }
+            }
+
+            TaskAreaUIElement taskArea = (TaskAreaUIElement)root.GetDescendant(typeof(TaskAreaUIElement));
+            foreach (TaskUIElement taskElement in taskArea.ChildElements.OfType<TaskUIElement>())
+            {
+                Task task = (Task)taskElement.GetContext(typeof(Task));
+                UIElement bar = taskElement.GetDescendant(typeof(TaskBarUIElement));
+                if (task.IsSummary)
+                {
+                    Assert.Null(bar);
+                    continue;
+                }
+                Assert.IsType<TaskBarUIElementExt>(bar);
+                TextUIElement text = (TextUIElement)bar.GetDescendant(typeof(TaskBarTextUIElement));
+                Assert.Equal(task.GetCustomProperty(Identifier.COLNAME_RESPONSIBLEUSER), text.Text);
+                Assert.Equal(HAlign.Left, text.TextHAlign);
+                Assert.Single(taskArea.ChildElements.OfType<ImageUIElement>(), i => i.Rect.X == bar.Rect.Right + 2 && i.Rect.Y == bar.Rect.Y);
+            }
+        }
+
+        [Fact]
+        public void BindAgain_MergesTheNewRowsIntoTheSameDataSet()
+        {
+            ClickBind(3, 2);
+            DataSet data = (DataSet)typeof(Form1).GetField("_resultSet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form);
+
+            ClickBind(2, 3);
+            Assert.Same(data, typeof(Form1).GetField("_resultSet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form));
+            Assert.Equal(8, data.Tables["Tasks"].Select().Length);
+            Assert.Equal(8, _form.GetItemCount());
+            Assert.Equal(new[] { "ParentTask 0", "ParentTask 1" }, _view.CalendarInfo.Tasks.Select(t => t.Name));
+            Assert.Equal(new[] { "Task 1.0", "Task 1.1", "Task 1.2" }, _view.CalendarInfo.Tasks[1].Tasks.Select(t => t.Name));
+
+            Task first = _view.CalendarInfo.Tasks[0];
+            ClickBind(2, 3);
+            Assert.Same(first, _view.CalendarInfo.Tasks[0]);
+        }
     }
 }
