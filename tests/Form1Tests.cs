@@ -159,5 +159,112 @@ namespace GanttSample.Tests
             ClickBind(2, 3);
             Assert.Same(first, _view.CalendarInfo.Tasks[0]);
         }
+
+        [Fact]
+        public void DragScheduledTask_RoundsItsStartToTheNearestMidnight()
+        {
+            Task child = ScheduledChild();
+            DateTime start = child.StartDateTime;
+
+            // 100 pixels of a 60 pixel day are 40 hours: the drop at 16:00 goes on to the next midnight.
+            DragBar(child, 100);
+            Assert.Equal(start.AddDays(2), child.StartDateTime);
+            Assert.Equal((int)TaskExecutionState.Scheduled, child.GetCustomProperty(Identifier.COLNAME_TASKSTATE));
+        }
+
+        [Fact]
+        public void DropBeforeTheConstraintDate_TruncatesTheDurationWithoutPrompt()
+        {
+            Task child = ScheduledChild();
+            DateTime start = child.StartDateTime;
+
+            DragBar(child, -30);
+            Assert.Equal(start, child.StartDateTime);
+            Assert.Equal(TimeSpan.FromHours(12), child.Duration);
+        }
+
+        [Fact]
+        public void OriginalTaskData_RestoresOnlyTheTaskItWasTakenFrom()
+        {
+            ClickBind(1, 2);
+            Assert.NotNull(_view.UIElement); // the view makes its rows
+            Task task = _view.CalendarInfo.Tasks[0].Tasks[0], other = _view.CalendarInfo.Tasks[0].Tasks[1];
+            DateTime start = task.StartDateTime;
+            OriginalTaskData backup = OriginalTaskData.BackupTaskData(task);
+
+            foreach (Task t in new[] { task, other })
+            {
+                t.StartDateTime = start.AddDays(3);
+                t.SetCustomProperty(Identifier.COLNAME_TASKSTATE, TaskExecutionState.Scheduled);
+                t.SetCustomProperty(Identifier.COLNAME_RESPONSIBLEUSER, "Nobody");
+            }
+            Task target = other;
+            backup.RestoreTaskData(ref target);
+            Assert.Equal(start.AddDays(3), other.StartDateTime);
+            Assert.Equal("Nobody", other.GetCustomProperty(Identifier.COLNAME_RESPONSIBLEUSER));
+
+            target = task;
+            backup.RestoreTaskData(ref target);
+            Assert.Equal(start, task.StartDateTime);
+            Assert.Equal((int)TaskExecutionState.Proposed, task.GetCustomProperty(Identifier.COLNAME_TASKSTATE));
+            Assert.Equal("User 0.0", task.GetCustomProperty(Identifier.COLNAME_RESPONSIBLEUSER));
+        }
+
+        [Fact]
+        public void ClickingACellOrDoubleClickingATask_ActivatesNoCellAndOpensNoDialog()
+        {
+            ClickBind(1, 1);
+            bool? cellCancelled = null, dialogCancelled = null;
+            _view.CellActivating += (sender, e) => cellCancelled = e.Cancel;
+            _view.TaskDialogDisplaying += (sender, e) => dialogCancelled = e.Cancel;
+            int openForms = Application.OpenForms.Count;
+
+            UIElement row = _view.UIElement.GetDescendant(typeof(RowColRegionIntersectionUIElement)).ChildElements[0].ChildElements[0];
+            Point cell = new Point(row.Rect.X + 5, row.Rect.Y + 5);
+            Mouse("OnMouseDown", cell);
+            Mouse("OnMouseUp", cell);
+            Mouse("OnMouseDoubleClick", cell);
+            Assert.True(cellCancelled);
+            Assert.True(dialogCancelled);
+            Assert.Equal(openForms, Application.OpenForms.Count);
+        }
+
+        [Fact]
+        public void DataUpdate_KeepsTheActiveTaskAndTheTopVisibleTask()
+        {
+            DataSet data = new DataSet();
+            DataTable projects = data.Tables.Add("Projects");
+            foreach (string column in new[] { "Id", "ProjectKey", "Name", "StartDate" })
+                projects.Columns.Add(column);
+            projects.Rows.Add(Guid.NewGuid(), "Key", "Project", null);
+            DataTable tasks = data.Tables.Add("Tasks");
+            foreach (string column in new[] { "Id", "Name", "StartDate", "Duration", "ProjectKey", "ParentTaskId", "Constraint", "ConstraintDateTime", "PercentComplete", "SortString" })
+                tasks.Columns.Add(column);
+            tasks.PrimaryKey = new[] { tasks.Columns["Id"] };
+            for (int i = 1; i <= 30; i++)
+            {
+                Guid parentId = Guid.NewGuid();
+                tasks.Rows.Add(parentId, "Parent " + i, null, null, "Key", null, null, null, null, i.ToString("00"));
+                for (int j = 0; j < 3; j++)
+                    tasks.Rows.Add(Guid.NewGuid(), "Task " + i + "." + j, null, null, "Key", parentId, null, null, null, i.ToString("00") + "/" + j);
+            }
+            _form.Bind(data);
+            List<Task> rows = AllTasks(_view.CalendarInfo.Tasks).ToList();
+            Task top = rows[41], active = rows[45];
+            _view.EnsureTaskInView(top, true);
+            _view.ActiveTask = active;
+            UIElement rowContainer = _view.UIElement.GetDescendant(typeof(RowColRegionIntersectionUIElement)).ChildElements[0];
+            Point topLeft = new Point(rowContainer.Rect.X + 1, rowContainer.Rect.Y + 1);
+            Assert.Same(top, _view.TaskFromPoint(topLeft));
+
+            _form.BeforeDataUpdate();
+            tasks.Rows.Add(Guid.NewGuid(), "Parent 0", null, null, "Key", null, null, null, null, "00");
+            _form.AfterDataUpdate();
+
+            Assert.Equal("Parent 0", _view.CalendarInfo.Tasks[0].Name);
+            Assert.Equal(121, _form.GetItemCount());
+            Assert.Equal(active.Id, _view.ActiveTask.Id);
+            Assert.Equal(top.Id, _view.TaskFromPoint(topLeft).Id);
+        }
     }
 }
