@@ -357,7 +357,7 @@ namespace GanttSample
   				    e.Task.SetCustomProperty("TaskKey", dr["Key"].ToString());
               e.Task.SetCustomProperty("ResponsibleUserId", respId);
               e.Task.SetCustomProperty("ResponsibleUser", dr["ResponsibleUser"].ToString());
-              e.Task.SetCustomProperty("TaskExecutionState", dr["TaskExecutionState"].ToString());
+              e.Task.SetCustomProperty("TaskExecutionState", Convert.ToInt32(dr["TaskExecutionState"]));
               e.Task.SetCustomProperty("Path", dr["Path"].ToString());
               e.Task.SetCustomProperty("TaskDefinitionId", taskDefId);
             }

@@ -72,7 +72,7 @@ namespace GanttSample {
             if (task.Id == this.OriginalId) {
                 task.SetCustomProperty(Identifier.COLNAME_RESPONSIBLEUSERID, this.ResponsibleUserId);
                 task.SetCustomProperty(Identifier.COLNAME_RESPONSIBLEUSER, this.ResponsibleUserName);
-                task.SetCustomProperty(Identifier.COLNAME_TASKSTATE, this.TaskExecutionState);
+                task.SetCustomProperty(Identifier.COLNAME_TASKSTATE, (int)this.TaskExecutionState);
                 task.StartDateTime = this.StartDateTime;
             }
         }

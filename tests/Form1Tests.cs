@@ -81,7 +81,7 @@ namespace GanttSample.Tests
             ClickBind(1, 1);
             Task child = _view.CalendarInfo.Tasks[0].Tasks[0];
             Assert.NotNull(_view.UIElement); // the view makes its rows
-            child.SetCustomProperty(Identifier.COLNAME_TASKSTATE, TaskExecutionState.Scheduled);
+            child.SetCustomProperty(Identifier.COLNAME_TASKSTATE, (int)TaskExecutionState.Scheduled);
             return child;
         }
 
@@ -195,7 +195,7 @@ namespace GanttSample.Tests
             foreach (Task t in new[] { task, other })
             {
                 t.StartDateTime = start.AddDays(3);
-                t.SetCustomProperty(Identifier.COLNAME_TASKSTATE, TaskExecutionState.Scheduled);
+                t.SetCustomProperty(Identifier.COLNAME_TASKSTATE, (int)TaskExecutionState.Scheduled);
                 t.SetCustomProperty(Identifier.COLNAME_RESPONSIBLEUSER, "Nobody");
             }
             Task target = other;
@@ -208,6 +208,7 @@ namespace GanttSample.Tests
             Assert.Equal(start, task.StartDateTime);
             Assert.Equal((int)TaskExecutionState.Proposed, task.GetCustomProperty(Identifier.COLNAME_TASKSTATE));
             Assert.Equal("User 0.0", task.GetCustomProperty(Identifier.COLNAME_RESPONSIBLEUSER));
+            Assert.Equal(TaskExecutionState.Proposed, OriginalTaskData.BackupTaskData(task).TaskExecutionState);
         }
 
         [Fact]

@@ -94,10 +94,9 @@ namespace Infragistics.Win.UltraWinSchedule {
             return _customProperties.TryGetValue(key, out value) ? value : _calendarInfo.CustomTaskColumns[key].DefaultValue;
         }
 
-        /// <summary>Sets the custom column's value, converted to the column's type.</summary>
+        /// <summary>Sets the custom column's value as it is given.</summary>
         public void SetCustomProperty(string key, object value) {
-            Type type = _calendarInfo.CustomTaskColumns[key].DataType;
-            _customProperties[key] = value == null || type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type);
+            _customProperties[key] = value;
         }
     }
 
@@ -160,20 +159,18 @@ namespace Infragistics.Win.UltraWinSchedule {
     }
 
     public class CustomTaskColumn {
-        internal CustomTaskColumn(string key, Type dataType, object defaultValue) {
+        internal CustomTaskColumn(string key, object defaultValue) {
             Key = key;
-            DataType = dataType;
             DefaultValue = defaultValue;
         }
 
         public string Key { get; private set; }
-        public Type DataType { get; private set; }
         public object DefaultValue { get; private set; }
     }
 
     public class CustomTaskColumnsCollection : System.Collections.ObjectModel.KeyedCollection<string, CustomTaskColumn> {
         public void Add(string key, Type dataType, bool readOnly, object defaultValue) {
-            Add(new CustomTaskColumn(key, dataType, defaultValue));
+            Add(new CustomTaskColumn(key, defaultValue));
         }
 
         protected override string GetKeyForItem(CustomTaskColumn item) {
