@@ -44,9 +44,7 @@ namespace GanttSample {
                     }
 
                     foreach (TaskBarUIElement tb in _orgList) {
-                        UIElement element = tb;
-
-                        taskUIElement.ChildElements.Remove(element);
+                        taskUIElement.ChildElements.Remove(tb);
                     }
 
                     // The extended bars are added only after the originals are removed, so each
@@ -78,8 +76,6 @@ namespace GanttSample {
                         imageElement.Rect = new System.Drawing.Rectangle(parent.Rect.X + parent.Rect.Width + 2, parent.Rect.Y, 20, parent.Rect.Height);
                         imageElement.CenterImage = true;
                         taskArea.ChildElements.Add(imageElement);
-
-                        string _respsName = _taskBar.GetCustomProperty(Identifier.COLNAME_RESPONSIBLEUSER).ToString();
                     }
                     break;
                 default:

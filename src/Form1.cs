@@ -524,14 +524,12 @@ namespace GanttSample
 
       private List<DateInterval> CreateDateIntervalList()
       {
-          List<DateInterval> list = new List<DateInterval>() 
+          return new List<DateInterval>() 
             {
                 new DateInterval(1, DateIntervalUnits.Days),
                 new DateInterval(1, DateIntervalUnits.Weeks),
                 new DateInterval(1, DateIntervalUnits.Months)
             };
-
-          return list;
       }
 
       private void ultraGanttView_CellActivating(object sender, CellActivatingEventArgs e)
@@ -804,7 +802,7 @@ namespace GanttSample
     {
         // The state is read from the backup taken when the drag started, not from the dropped
         // task, so the check uses the state the task had before it was moved.
-        if ((int)taskData.TaskExecutionState < (int)TaskExecutionState.Scheduled)
+        if (taskData.TaskExecutionState < TaskExecutionState.Scheduled)
           {
               DialogResult res = MessageBox.Show("Nur eingeplante Aufträge können verschoben werden.\nMöchten Sie den Auftrag jetzt einplanen?", "Auftragsplanung", MessageBoxButtons.YesNo);
               if (res == DialogResult.Yes)
