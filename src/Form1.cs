@@ -438,7 +438,7 @@ namespace GanttSample
           _calendarInfo.CustomTaskColumns.Add("TaskKey", typeof(string), false, String.Empty);
           _calendarInfo.CustomTaskColumns.Add("ResponsibleUserId", typeof(Guid), false, Guid.Empty);
           _calendarInfo.CustomTaskColumns.Add("ResponsibleUser", typeof(string), false, String.Empty);
-          _calendarInfo.CustomTaskColumns.Add("TaskExecutionState", typeof(int), false, 1);
+          _calendarInfo.CustomTaskColumns.Add("TaskExecutionState", typeof(int), false, (int)TaskExecutionState.Undefined);
           _calendarInfo.CustomTaskColumns.Add("Path", typeof(string), false, String.Empty);
           _calendarInfo.CustomTaskColumns.Add("TaskDefinitionId", typeof(Guid), false, Guid.Empty);
 
