@@ -16,7 +16,7 @@ using Resources = GanttSample.Properties.Resources;
 
 namespace GanttSample.Tests
 {
-    /// <summary>The jobs of the started program, through Form1 as it joins the Gantt view.</summary>
+    /// <summary>What the started program does, through Form1 as it joins the Gantt view.</summary>
     public class Form1Tests : IDisposable
     {
         private readonly Form1 _form = new Form1();
